@@ -147,6 +147,7 @@ internal class UDPListener
                                         if (SubBits.Length > i)
                                             scores.Deductions[i] = Utils.SafeStringToInt(SubBits[i], -1);
                                     }
+                                    scores.Recalculate();
                                     WeakReferenceMessenger.Default.Send(new ScoresMessage(listener));
                                     break;
                                 default:
