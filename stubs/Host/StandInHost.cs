@@ -41,9 +41,9 @@ public static class StandInHost
 			MauiContext context = new(new HostServices(mauiApp.Services));
 			App started = (App)mauiApp.Services.GetRequiredService<IApplication>();
 			Window window = (Window)((IApplication)started).CreateWindow(new ActivationState(context));
-			window.Handler = new StandInWindowHandler();
-			window.Handler.SetMauiContext(context);
-			window.Handler.SetVirtualView(window);
+			StandInWindowHandler windowHandler = new();
+			windowHandler.SetMauiContext(context);
+			windowHandler.SetVirtualView(window);
 			StandInHandler.Attach(window.Page!, context);
 			((IPageController)TopPage(started)).SendAppearing();
 			return started;
