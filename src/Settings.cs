@@ -39,8 +39,9 @@ public class Settings
 
 	public void SaveSettings()
 	{
-		Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile)!);
-		File.WriteAllLines(SettingsFile, [DBServer, DBName, DBUser, DBPass, MyIPAddr, Panel.ToString(), JudgeNumber.ToString(), PassNumber.ToString(), TextScale.ToString(), Initialised.ToString()]);
+		string file = SettingsFile;
+		Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+		File.WriteAllLines(file, [DBServer, DBName, DBUser, DBPass, MyIPAddr, Panel.ToString(), JudgeNumber.ToString(), PassNumber.ToString(), TextScale.ToString(), Initialised.ToString()]);
 	}
 
 	/// <summary>
@@ -48,8 +49,9 @@ public class Settings
 	/// </summary>
 	public void LoadSettings()
 	{
-		if (!File.Exists(SettingsFile)) return;
-		string[] values = File.ReadAllLines(SettingsFile);
+		string file = SettingsFile;
+		if (!File.Exists(file)) return;
+		string[] values = File.ReadAllLines(file);
 		if (values.Length < 10) return;
 		DBServer = values[0];
 		DBName = values[1];
