@@ -236,7 +236,7 @@ namespace T_Judge
                                     // deduction is positive, otherwise 0.
                                     scores.Deductions[11] = (scores.Deductions[10] > 0) ? 10 : 0;
                                     scores.Recalculate();
-                                    reader2.Close();
+                                    reader.Close();
                                     WriteLine("=======================>Read scores for " + scores.GymnastName + " Ok");
                                     //Set the panel status for this entrant
                                     LastFriendlyError = "Error updating the panel status.";

@@ -11,7 +11,7 @@ namespace T_Judge.Host;
 
 public static class StandInHost
 {
-	private const string Help = "commands: show, tap NAME, type NAME TEXT, back, quit\n";
+	private const string Help = "commands: show, tap NAME, type NAME TEXT, back, resume, quit\n";
 	private static readonly UiThread ui = new();
 	private static App? app;
 
@@ -76,6 +76,9 @@ public static class StandInHost
 				case "back":
 					if (top.Navigation.NavigationStack.Count < 2) return "already on the main page\n";
 					_ = top.Navigation.PopAsync();
+					return "";
+				case "resume":
+					((IWindow)app!.Windows[0]).Resumed();
 					return "";
 				default:
 					return Help;
