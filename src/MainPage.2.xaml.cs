@@ -217,10 +217,10 @@ public partial class MainPage
 	private void NextMove()
 	{
 		UnHighlightCurrentMove();
-		// Modulo 12 lets the cursor step 10 to 11 and wrap 11 back to 0. Any move index at or past
-		// NumSkills jumps straight to slot 10.
+		// Modulo 12 lets the cursor step 10 to 11 and wrap 11 back to 0. Any move index from
+		// NumSkills up to 9 jumps straight to slot 10.
 		CurrentMove = (CurrentMove + 1) % 12;
-		if (CurrentMove >= scores.NumSkills)
+		if (CurrentMove >= scores.NumSkills && CurrentMove < 10)
 		{
 			CurrentMove = 10;
 		}

@@ -43,7 +43,9 @@ public class MainPageTests : AppTest
 		Assert.Null(Shown("No4"));
 		Run("tap No3");
 		Assert.Equal("[3]", Shown("D10"));
+		Assert.Null(Shown("NoX"));                     // a value steps the cursor past the landing
 
+		Run("tap D10");
 		Run("tap Ext");
 		Assert.Equal("[13]", Shown("D10"));
 		Run("tap Ext");
