@@ -19,6 +19,7 @@ internal class UDPListener
     private Settings settings;
     private Scores scores;
     private Data data;
+    private Int32 VersionN = -3;
 
     public async Task StartListenerAsync(CancellationToken ct)
     {
@@ -63,7 +64,6 @@ internal class UDPListener
         Int32 JudgeNo = 0;
         int PassNo = 0;
         Int32 Version = 0;
-        Int32 VersionN = -3;
 
         if (!await settings.ProcessingLock.WaitAsync(0, ct))
             return;   // someone is already processing; drop this packet

@@ -40,6 +40,12 @@ public class DatabaseTests : AppTest
 		WaitFor(() => Shown("eName") == "Ann Smith", "Ann Smith");
 		Assert.Single(Log.Split("Getting next entrant\n").Skip(1));
 		Assert.Equal("NoScore", Query("SELECT StatusJ1 FROM PanelStatus WHERE Entrant = 11"));
+
+		// A re-send for the same gymnast and version does not load the gymnast again.
+		Send("TScore|Next|1|0|1|11");
+		Send("TScore|Next|2|0|1|11");
+		WaitFor(() => Log.Split("Received broadcast").Length == 6, "the packets");
+		Assert.Single(Log.Split("Getting next entrant\n").Skip(1));
 	}
 
 	[Fact]
