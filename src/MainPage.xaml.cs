@@ -80,7 +80,7 @@ public partial class MainPage : ContentPage
 		WeakReferenceMessenger.Default.Register<ReloadMessage>(this, async (recipient, message) => await AwaitShowNextEntrant());
 		WeakReferenceMessenger.Default.Register<ScoresMessage>(this, async (recipient, message) => await AwaitShowScores());
 		WeakReferenceMessenger.Default.Register<ConfirmMessage>(this, async (recipient, message) => await AwaitConfirm());
-		WeakReferenceMessenger.Default.Register<SendItemMessage>(this, (r, m) => ShowCompInfo());
+		WeakReferenceMessenger.Default.Register<SendItemMessage>(this, async (r, m) => await AwaitShowCompInfo());
 
 	}
 
