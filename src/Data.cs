@@ -236,7 +236,7 @@ namespace T_Judge
                                     // deduction is positive, otherwise 0.
                                     scores.Deductions[11] = (scores.Deductions[10] > 0) ? 10 : 0;
                                     scores.Recalculate();
-                                    reader.Close();
+                                    reader2.Close();
                                     WriteLine("=======================>Read scores for " + scores.GymnastName + " Ok");
                                     //Set the panel status for this entrant
                                     LastFriendlyError = "Error updating the panel status.";
@@ -553,8 +553,8 @@ namespace T_Judge
             // exception text.
             if (n > 0) LastSQLError = LastSQLError.Substring(0, n);
             //Discard the useless heading
-            LastSQLError = LastSQLError.Replace("Npgsql.NpgsqlException (0x80004005);", "");
-            LastSQLError = LastSQLError.Replace("Npgsql.PostgresException (0x80004005);", "");
+            LastSQLError = LastSQLError.Replace("Npgsql.NpgsqlException (0x80004005):", "");
+            LastSQLError = LastSQLError.Replace("Npgsql.PostgresException (0x80004005):", "");
             // Each known error text replaces the whole message with plain guidance. The checks run
             // in order, so when several match, the last one wins.
             if (LastSQLError.Contains("No route to host"))
