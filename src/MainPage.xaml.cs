@@ -480,7 +480,7 @@ public partial class MainPage : ContentPage
 	public void ShowSettingsMain()
 	{
 		// A PassNumber of 0 or less means none is set, so the round from the scores is shown.
-		eRound.Text = (settings!.PassNumber <= 0) ? eRound.Text = "" + scores!.Round : eRound.Text = "" + settings.PassNumber; ;
+		eRound.Text = (settings.PassNumber <= 0) ? "" + scores.Round : "" + settings.PassNumber;
 		ePanel.Text = "" + settings.Panel;
 		// Judge numbers 7 and 8 are shown as HD1 and HD2; all others are shown as the number.
 		eJudge.Text = (settings.JudgeNumber == 7) ? "HD1" : (settings.JudgeNumber == 8) ? "HD2" : "" + settings.JudgeNumber;
@@ -494,7 +494,7 @@ public partial class MainPage : ContentPage
 		eLabel.Text = scores.GymnastLabel;
 		eClub.Text = scores.ClubName;
 
-		eRound.Text = (settings!.PassNumber <= 0) ? eRound.Text = "" + scores.Round : eRound.Text = "" + settings.PassNumber; ;
+		eRound.Text = (settings.PassNumber <= 0) ? "" + scores.Round : "" + settings.PassNumber;
 		ePanel.Text = "" + settings.Panel;
 		eJudge.Text = (settings.JudgeNumber == 7) ? "HD1" : (settings.JudgeNumber == 8) ? "HD2" : "" + settings.JudgeNumber;
 
