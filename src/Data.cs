@@ -367,7 +367,7 @@ namespace T_Judge
                             LastFriendlyError = "Unable to read the panel status.";
                             // Scores are refused once the panel is Approved, or when no panel
                             // status row matches this panel and round.
-                            String SQL = "SELECT Status FROM PanelStatus WHERE Panel   = " + settings.Panel.ToString(); ;
+                            String SQL = "SELECT Status FROM PanelStatus WHERE Panel   = " + settings.Panel.ToString();
                             SQL += FilterRoundSQL();
                             command.CommandText = SQL;
                             using (NpgsqlDataReader reader = await command.ExecuteReaderAsync(ct))
@@ -491,9 +491,7 @@ namespace T_Judge
                             LastSQLError = "";
                             reader.Close();
                             LoadedOK = true;
-                            {
-                                return true;
-                            }
+                            return true;
                         }
                     }
                 }
@@ -526,9 +524,7 @@ namespace T_Judge
                         {
                             if (await reader.ReadAsync(ct))
                             {
-                                String s = reader.GetString(0);
-                                int i = reader.GetInt32(1);
-                                scores.DMTOneSkill = i;
+                                scores.DMTOneSkill = reader.GetInt32(1);
                                 LastSQLError = "";
                                 reader.Close();
                             }
