@@ -35,9 +35,8 @@ namespace T_Judge
             if (screenWidth < screenHeight)
             {
                 var t = screenWidth;
-                var u = screenHeight;
+                screenWidth = screenHeight;
                 screenHeight = t;
-                screenWidth = u;
             }
             pixelDensity = DeviceDisplay.MainDisplayInfo.Density;
             // Densities above 1.0 are pulled 5% towards 1.0, e.g. a density of 3.0 becomes 1.0 +
