@@ -57,8 +57,8 @@ internal class UDPListener
         String[] TextBits;
         String[] SubBits;
         String MsgString = "";
-        string MSQLDatabase = "";
-        string MSQLdbName = "";
+        string DBServer = "";
+        string DBName = "";
         string MyIPAddr = "";
         Int32 PanelNo = 0;
         Int32 JudgeNo = 0;
@@ -93,21 +93,21 @@ internal class UDPListener
                             switch (TextBits[1])
                             {
                                 case "Join":// join, from manager to all judges on panel
-                                    MSQLDatabase = TextBits[5];
-                                    MSQLdbName = TextBits[6];
+                                    DBServer = TextBits[5];
+                                    DBName = TextBits[6];
                                     if (TextBits.Length > 8)
                                     { MyIPAddr = TextBits[8]; }  // old managers may not send this.
                                     else
                                     { MyIPAddr = ""; }
                                     if (MyIPAddr != "")
                                     {
-                                        if (settings.DBServer != MSQLDatabase || settings.DBName != MSQLdbName || settings.MyIPAddr!= MyIPAddr || !settings.Initialised)
+                                        if (settings.DBServer != DBServer || settings.DBName != DBName || settings.MyIPAddr!= MyIPAddr || !settings.Initialised)
                                         {
                                             Console.WriteLine("=======================>Setting database and server");
                                             settings.Initialised = true;
                                             settings.MyIPAddr = MyIPAddr;
-                                            settings.DBServer = MSQLDatabase;
-                                            settings.DBName = MSQLdbName;
+                                            settings.DBServer = DBServer;
+                                            settings.DBName = DBName;
                                             settings.SaveSettings();
                                             if(await data.GetCompInfoAsync(ct))
                                             {
@@ -138,10 +138,9 @@ internal class UDPListener
                                     break;
                                 case "Test":  // Submit test 
                                     Int32 Gymnast = Utils.SafeStringToInt(TextBits[5], 0);
-                                    MSQLDatabase = TextBits[6];
                                     if (Gymnast != scores.GymnastID) break;
                                     Console.WriteLine("=======================>Submitting test score\n");
-                                    SubBits = MSQLDatabase.Split(",");
+                                    SubBits = TextBits[6].Split(",");
                                     for (Int32 i = 0; i < 11; i++)
                                     {
                                         if (SubBits.Length > i)
