@@ -4,8 +4,9 @@
 set -e
 cd "$(dirname "$0")/.."
 if command -v pg_lsclusters >/dev/null; then
-	read -r version cluster status <<<"$(pg_lsclusters -h | awk 'NR==1 {print $1, $2, $4}')"
-	[ "$status" = online ] || pg_ctlcluster "$version" "$cluster" start
+	read -r version cluster port status <<<"$(pg_lsclusters -h | awk 'NR==1 {print $1, $2, $3, $4}')"
+	# A cluster that is down holds no socket lock; one left by a machine image would stop the start.
+	[ "$status" = online ] || { rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"; pg_ctlcluster "$version" "$cluster" start; }
 	as_postgres() { (cd / && runuser -u postgres -- "$@"); }
 	as_postgres psql -qc "DROP DATABASE IF EXISTS tjudge_test WITH (FORCE)"
 	as_postgres psql -qc "DO \$\$BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'tjudge') THEN CREATE ROLE tjudge LOGIN PASSWORD 'tjudge'; END IF; END\$\$"
